@@ -165,7 +165,7 @@ public static class Draw {
     }
 
     public static float Text(string s, Vector2 pos, float size, Color c,
-                             Align align = Align.Left, float w = -1f) {
+                             Align align = Align.Center, float w = -1f) {
         // Null or empty text draws nothing and is not counted in TextCount.
         if (string.IsNullOrEmpty(s)) return 0f;
         TextCount++;
@@ -309,7 +309,7 @@ public abstract class Game {
     // lifeIcon(pos) draws one spare - each game supplies its own flavour.
     protected void DrawHud(Color c, System.Action<Vector2> lifeIcon,
                            string info = null) {
-        Draw.Text(Score.ToString(), new Vector2(18, 738), 20, c);
+        Draw.Text(Score.ToString(), new Vector2(18, 738), 20, c, Align.Left);
         // BEST follows the live score once it passes High, although High itself is not changed
         // here.
         Draw.Text("BEST " + Mathf.Max(High, Score), new Vector2(512, 742), 12, U.A(c, 0.75f),

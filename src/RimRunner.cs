@@ -309,9 +309,8 @@ public class RimRunner : Game {
 				pulseReady = false;
 				pulseFlash = .5f;
 				Sfx.Play("zap", .5f, .6f);
-				// Kill on a splitter appends two hooks past index i. The backward walk never
-				// reaches them, so they outlive this pulse.
-				for (int i = ens.Count - 1; i >= 0; i--) if (i < ens.Count && ens[i].z < .6f) Kill(ens[i], true);
+				// Kill on a splitter appends two hooks at its depth; the forward walk reaches them too.
+				for (int i = 0; i < ens.Count; i++) if (ens[i].z < .6f) Kill(ens[i--], true);
 				bolts.Clear();
 			} else Sfx.Play("click", .3f, 1f); // Already spent: a dull tick.
 		}
