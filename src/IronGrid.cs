@@ -250,11 +250,7 @@ public class IronGrid : Game
     void KillEnemy(Tank e, bool award)
     {
         enemies.Remove(e);
-        if (award)
-        {
-            AddScore(Points); Hits++;
-            pops.Add(Points.ToString(), e.p, Color.white);
-        }
+        if (award) { AddScore(Points); Hits++; pops.Add(Points.ToString(), e.p, Color.white); }
         sparks.Burst(e.p, EnemyCol, 20, 200f, 1f, 6f);
         Sfx.Play("boom", .45f, 1.2f);
     }

@@ -54,8 +54,8 @@ public static class VectorFont {
         "- 13 33",
         "+ 03 43|25 21",
         "/ 00 46",
-        "( 36 15 11 30",
-        ") 16 35 31 10",
+        "( 36 24 22 30",
+        ") 16 24 22 10",
     };
 
     // Parsed once, the first time any glyph is asked for.
