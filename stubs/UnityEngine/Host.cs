@@ -108,7 +108,7 @@ namespace UnityEngine
             InputSystem.InputDevice.ResetAll();
             GL.NewFrame();
             PlayerPrefs.Unload();
-            Screen.fullScreenMode = FullScreenMode.Windowed;
+            Screen.SetResolution(1024, 768, FullScreenMode.Windowed);
             QualitySettings.vSyncCount = 0;
             Cursor.visible = true;
         }

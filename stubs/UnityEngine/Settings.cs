@@ -52,9 +52,17 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width => 1024;
-        public static int height => 768;
+        public static int width { get; private set; } = 1024;
+        public static int height { get; private set; } = 768;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
+
+        // The window's size in pixels, as a player resizing it would set it; the frame buffer follows.
+        public static void SetResolution(int width, int height, FullScreenMode mode)
+        {
+            Screen.width = width;
+            Screen.height = height;
+            fullScreenMode = mode;
+        }
     }
 
     public static class Time
