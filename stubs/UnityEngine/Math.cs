@@ -134,10 +134,5 @@ namespace UnityEngine
 
         // A float in [0, 1], both ends included.
         public static float value => rng.Next(0, (1 << 24) + 1) / (float)(1 << 24);
-
-        public static float Range(float min, float max) => min + (max - min) * value;
-
-        // An int in [min, max); min itself when the range is empty.
-        public static int Range(int min, int max) => max > min ? min + rng.Next(max - min) : min;
     }
 }
