@@ -27,6 +27,8 @@ public class Arcade : MonoBehaviour
     Game cur;
     bool inMenu = true, paused, help, autoPaused;
     float overT;
+    // The best score when the current game started; only a score above it is a new best.
+    int startHigh;
     float menuT, quitT;
     string shotPath, testPath;
     int argGame = -1;
@@ -278,6 +280,7 @@ public class Arcade : MonoBehaviour
         // Seeded from TickCount, so each start of a game plays differently.
         UnityEngine.Random.InitState(Environment.TickCount + i);
         cur.Start();
+        startHigh = cur.High;
         inMenu = false;
         paused = false;
         overT = 0;
@@ -353,9 +356,9 @@ public class Arcade : MonoBehaviour
         if (cur.Over)
         {
             Draw.Text("GAME OVER", new Vector2(U.W * 0.5f, 420), 40, U.Hsv(Time.time * 0.2f, 0.6f, 1f), Align.Center, 3.5f);
-            // SaveHigh has already raised High to Score on the first game-over frame, so equality
-            // means a new best; a zero score never counts.
-            if (cur.Score >= cur.High && cur.Score > 0)
+            // Compared with the best at the start, as SaveHigh raises High on the first game-over
+            // frame; a tie or a zero score never counts.
+            if (cur.Score > startHigh && cur.Score > 0)
                 Draw.Text("NEW BEST SCORE", new Vector2(U.W * 0.5f, 380), 14, Color.white);
             if (overT > 1.2f)
                 Draw.Text("ENTER PLAY AGAIN    ESC MENU", new Vector2(U.W * 0.5f, 340), 12, new Color(0.8f, 0.85f, 1f));

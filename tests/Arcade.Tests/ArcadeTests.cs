@@ -140,6 +140,14 @@ public class ArcadeTests
         return Enumerable.Range(0, 100 * 20).Select(i => tex.GetPixel(262 + i % 100, 318 + i / 100)).ToArray();
     }
 
+    // White lines where NEW BEST SCORE stands under GAME OVER.
+    static bool NewBestShown()
+    {
+        var tex = ScreenCapture.CaptureScreenshotAsTexture();
+        int n = Enumerable.Range(0, 200 * 16).Count(i => tex.GetPixel(412 + i % 200, 373 + i / 200) is var c && c.r > 0.9f && c.g > 0.9f && c.b > 0.9f);
+        return n > 0;
+    }
+
     [Fact]
     public void GameOverSavesAndShowsTheBest_EnterPlaysAgainOnlyAfterTheWait()
     {
@@ -154,12 +162,19 @@ public class ArcadeTests
         rig.Step(30);
         Assert.Equal(1234, g.High);
         Assert.Contains("hi_" + g.Title + "=1234", File.ReadAllLines(Path.Combine(rig.Dir, "PlayerPrefs.txt")));
+        Assert.True(NewBestShown());
         rig.Press(Key.Enter);
         Assert.True(g.Over);
         rig.Step(45);
         rig.Press(Key.Enter);
         Assert.False(g.Over);
         Assert.True(g.Score < 1234);
+        g.Score = 1234; // a tie with the best is no new best
+        g.Over = true;
+        rig.Step(2);
+        Assert.False(NewBestShown());
+        rig.Step(45);
+        rig.Press(Key.Enter);
         rig.Press(Key.Escape);
         Assert.NotEqual(before, Card2(rig));
     }
