@@ -144,8 +144,7 @@ public class ArcadeTests
     static bool NewBestShown()
     {
         var tex = ScreenCapture.CaptureScreenshotAsTexture();
-        int n = Enumerable.Range(0, 200 * 16).Count(i => tex.GetPixel(412 + i % 200, 373 + i / 200) is var c && c.r > 0.9f && c.g > 0.9f && c.b > 0.9f);
-        return n > 0;
+        return Enumerable.Range(0, 200 * 16).Any(i => tex.GetPixel(412 + i % 200, 373 + i / 200) is var c && c.r > 0.9f && c.g > 0.9f && c.b > 0.9f);
     }
 
     [Fact]
@@ -173,8 +172,6 @@ public class ArcadeTests
         g.Over = true;
         rig.Step(2);
         Assert.False(NewBestShown());
-        rig.Step(45);
-        rig.Press(Key.Enter);
         rig.Press(Key.Escape);
         Assert.NotEqual(before, Card2(rig));
     }
