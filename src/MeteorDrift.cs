@@ -73,11 +73,11 @@ public class MeteorDrift : Game
    /// Indexed by Rock.size; smaller rocks are worth more.
    /// </summary>
    static readonly int[] RockPts = { 20, 50, 100 };
-   const float RockMinV = 40.960003f;
-   const float RockMaxV = 65.535995f;
+   const float RockMinV = 40.96f;
+   const float RockMaxV = 65.536f;
    const float SplitSpeedUp = 1.5f;
    const float TurnRate = 270f;
-   const float Thrust = 204.80002f;
+   const float Thrust = 204.8f;
    const float MaxV = 512f;
    const float Drag = 0.6f;
    const float ShotV = 512f;
@@ -322,13 +322,12 @@ public class MeteorDrift : Game
             // Small drones always appear from 30000 points, and half the time from 10000.
             bool small = Score >= 30000 || (Score >= 10000 && U.Chance(0.5f));
             bool left = U.Chance(0.5f);
-            float spd = DroneSpeed;
             drone = new Drone
             {
                small = small,
                p = new Vector2(left ? -20f : 1044f, U.Rnd(100f, 660f)),
-               v = new Vector2(left ? spd : -spd, 0f),
-               fireT = DroneFire, turnT = SplitSpeedUp
+               v = new Vector2(left ? DroneSpeed : -DroneSpeed, 0f),
+               fireT = DroneFire, turnT = 1.5f
             };
          }
       }
@@ -342,7 +341,7 @@ public class MeteorDrift : Game
          d.turnT -= dt;
          if (d.turnT <= 0f)
          {
-            d.turnT = SplitSpeedUp;
+            d.turnT = 1.5f;
             // Picks a new vertical speed of 0.6 times the horizontal speed per step of RndI away
             // from 1; a result of 1 flies level.
             d.v.y = Mathf.Abs(d.v.x) * (U.RndI(0, 3) - 1) * 0.6f;
@@ -356,7 +355,7 @@ public class MeteorDrift : Game
             {
                // Aim spread in degrees narrows by 2 per wave: ±18 on wave 1, ±14 on wave 3, and a
                // floor of ±4 from wave 8 on.
-               float sloppy = Mathf.Max(4f, Hz - Level * 2f);
+               float sloppy = Mathf.Max(4f, 20f - Level * 2f);
                dir = U.Rot((sp - d.p).normalized, U.Rnd(-sloppy, sloppy));
             }
             else dir = U.Dir(U.Rnd(0f, 360f));
