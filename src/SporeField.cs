@@ -370,7 +370,7 @@ public class SporeField : Game {
 			Draw.Circle(hp0, 9, hc, 2f, 10);
 			for (int l = -1; l <= 1; l += 2) {
 				Draw.Line(hp0 + new Vector2(8 * l, 2), hp0 + new Vector2(18 * l, 10 + wig), hc, 2f);
-				Draw.Line(hp0 + new Vector2(18 * l, 10 + wig), hp0 + new Vector2(Rows * l, -6), hc, 2f);
+				Draw.Line(hp0 + new Vector2(18 * l, 10 + wig), hp0 + new Vector2(22 * l, -6), hc, 2f);
 				Draw.Line(hp0 + new Vector2(7 * l, -4), hp0 + new Vector2(14 * l, -14 - wig), hc, 2f);
 			}
 			Draw.Dot(hp0 + new Vector2(0, 3), Color.white, 3);
