@@ -82,7 +82,7 @@ public class Skyshield : Game
         for (int i = 0; i < 6 && banked > 0; i++)
             if (!domeAlive[i]) { domeAlive[i] = true; banked--; }
         // Wave 1 spawns 10 streaks, plus 2 per wave after that, capped at 30 from wave 11.
-        toSpawn = Mathf.Min(AmmoPerTower + 2 * (Level - 1), 30);
+        toSpawn = Mathf.Min(10 + 2 * (Level - 1), 30);
         // Wave 5 has 1 seeker and one more every two waves, capped at 4 from wave 11.
         seekersLeft = Level >= 5 ? Mathf.Min(1 + (Level - 5) / 2, 4) : 0;
         spawnT = 2.2f; cruiserT = U.Rnd(8, 14); cruiser = null;
@@ -230,7 +230,7 @@ public class Skyshield : Game
                 {
                     bool sk = seekersLeft > 0 && U.Chance(.3f);
                     if (sk) seekersLeft--;
-                    SpawnStreak(new Vector2(U.Rnd(Hz, 1024 - Hz), 760), sk);
+                    SpawnStreak(new Vector2(U.Rnd(20, 1024 - 20), 760), sk);
                 }
                 toSpawn -= group;
                 // The gap starts at 5.7 s in wave 1 and bottoms out at 2.5 s from wave 12.
@@ -238,7 +238,7 @@ public class Skyshield : Game
             }
         }
         // Leftover seekers come in once the rest are out.
-        if (toSpawn == 0 && seekersLeft > 0) { seekersLeft--; SpawnStreak(new Vector2(U.Rnd(Hz, 1024 - Hz), 760), true); }
+        if (toSpawn == 0 && seekersLeft > 0) { seekersLeft--; SpawnStreak(new Vector2(U.Rnd(20, 1024 - 20), 760), true); }
 
         if (Level >= 2)
         {
@@ -400,10 +400,10 @@ public class Skyshield : Game
         {
             // Ground rises from GroundY, 70 units either side of each tower, to a plateau at 88.
             // It is clamped at the screen edges.
-            g.Add(new Vector2(Mathf.Max(0, tx - GroundY), GroundY));
+            g.Add(new Vector2(Mathf.Max(0, tx - 70), GroundY));
             g.Add(new Vector2(tx - 36, 88));
             g.Add(new Vector2(tx + 36, 88));
-            g.Add(new Vector2(Mathf.Min(1024, tx + GroundY), GroundY));
+            g.Add(new Vector2(Mathf.Min(1024, tx + 70), GroundY));
         }
         g.Add(new Vector2(1024, GroundY));
         Draw.Poly(g, false, gc, 2.5f);
@@ -421,8 +421,8 @@ public class Skyshield : Game
                 Draw.Text("OUT", t + new Vector2(0, 6), 9, U.A(gc, .6f), Align.Center);
                 continue;
             }
-            Draw.Line(t, t + new Vector2(0, Hz), Accent, 2f);
-            Draw.Line(t + new Vector2(-8, Hz), t + new Vector2(8, Hz), Accent, 2f);
+            Draw.Line(t, t + new Vector2(0, 20), Accent, 2f);
+            Draw.Line(t + new Vector2(-8, 20), t + new Vector2(8, 20), Accent, 2f);
             int left = ammo[i];
             // The rows hold 4 + 3 + 2 + 1 = 10 markers, matching AmmoPerTower. Any count above 10
             // would not be drawn.
@@ -493,7 +493,7 @@ public class Skyshield : Game
         }
         if (tallying)
         {
-            Draw.Text("WAVE " + Level + " HELD", new Vector2(512, 500), ChainR, Accent, Align.Center, 2.5f);
+            Draw.Text("WAVE " + Level + " HELD", new Vector2(512, 500), 24, Accent, Align.Center, 2.5f);
             if (tallyT > .6f) Draw.Text("INTERCEPTORS LEFT " + tallyAmmo + "  X " + (5 * Mult), new Vector2(512, 450), 13, Color.white, Align.Center);
             if (tallyT > 1.2f) Draw.Text("DOMES STANDING " + tallyDomes + "  X " + (120 * Mult), new Vector2(512, 420), 13, Color.white, Align.Center);
             if (tallyT > 1.8f) Draw.Text("BONUS " + tallyBonus, new Vector2(512, 380), 18, Accent, Align.Center, 2);
@@ -528,7 +528,7 @@ public class Skyshield : Game
         var keys = new List<Key>();
         if (f < 60) { keys.Add(Key.UpArrow); keys.Add(Key.RightArrow); }
         // Space is pressed on frames 10, 30, 50 and so on.
-        if (f % (AmmoPerTower * 2) == AmmoPerTower) keys.Add(Key.Space);
+        if (f % 20 == 10) keys.Add(Key.Space);
         if (f == 95) keys.Add(Key.Z);
         if (f == 125) keys.Add(Key.C);
         Inp.Inject(keys.ToArray());
