@@ -63,7 +63,7 @@ public class RimRunner : Game {
 	Color TubeCol => U.Hsv(.62f + .11f * (Level - 1), .75f, 1f);
 
 	// Perspective: a point at depth z is pulled toward the vanishing point by 1 / (1 + K z).
-	float S(float z) => 1f / (1f + (K) * Mathf.Clamp(z, -.05f, 1.2f));
+	float S(float z) => 1f / (1f + K * Mathf.Clamp(z, -.05f, 1.2f));
 	/// <summary>
 	/// At z = 0 this is the rim itself; at z = 1 it is 1 / 8.33, about 0.12 of the way out from vp.
 	/// The clamp in S keeps the divisor positive: at -0.05 it is about 0.63.
@@ -116,7 +116,7 @@ public class RimRunner : Game {
 				pts = new Vector2[N];
 				// The half-step offset of 360/32 puts the middle of lane 0, not a rim point, on
 				// the -90 degree direction.
-				for (int i = 0; i < N; i++) pts[i] = c + U.Dir(360f / 16f * i - 90f - 360f / 32f) * 300f;
+				for (int i = 0; i < N; i++) pts[i] = c + U.Dir(360f / N * i - 90f - 360f / 32f) * 300f;
 				break;
 			}
 			case 1: { // Rectangle.
@@ -205,7 +205,7 @@ public class RimRunner : Game {
 	/// </summary>
 	float HookSpeed => Mathf.Min(.16f + .015f * Level, .4f);
 	// Seconds per rim step for a hook on the rim; shorter on later levels.
-	float RimStep => Mathf.Max(.25f, BoltSpeed - .02f * Level);
+	float RimStep => Mathf.Max(.25f, .55f - .02f * Level);
 
 	/// <summary>The next lane to make for, one at a time: round the short way on a ring, along the chain
 	/// otherwise.</summary>
@@ -229,7 +229,7 @@ public class RimRunner : Game {
 		// splitters in that .35 band.
 		int kind = Level >= 3 && r < .15f ? 2 : Level >= 2 && r < .35f ? 1 : 0;
 		var e = new En { kind = kind, lane = U.RndI(0, lanes), z = 1, sw = -1,
-			actT = U.Rnd(.8f, 1.6f), up = true, turnZ = U.Rnd(.3f, BoltSpeed) };
+			actT = U.Rnd(.8f, 1.6f), up = true, turnZ = U.Rnd(.3f, .55f) };
 		e.from = e.lane;
 		ens.Add(e);
 	}
@@ -414,7 +414,7 @@ public class RimRunner : Game {
 		if (warping) {
 			// Starting at .15 and gaining .55 per second, the dive reaches the far end in about
 			// 1.65 s.
-			warpV += dt * BoltSpeed; pz += warpV * dt;
+			warpV += dt * .55f; pz += warpV * dt;
 			// A spike in the player's lane ends the dive as soon as the ship reaches its tip.
 			if (spike[lane] > 0 && pz >= 1 - spike[lane]) { Die(); return; }
 			if (pz >= 1) {
