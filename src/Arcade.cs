@@ -202,8 +202,7 @@ public class Arcade : MonoBehaviour
             if (Inp.Confirm || Inp.FireDown) { StartGame(sel, true); return; }
 
             if (Inp.Down(Key.F1)) help = true;
-            // 3 is the number of speed settings.
-            if (Inp.Down(Key.F9)) { speedIdx = (speedIdx + 1) % 3; PlayerPrefs.SetInt("speed", speedIdx); }
+            if (Inp.Down(Key.F9)) { speedIdx = (speedIdx + 1) % SpeedNames.Length; PlayerPrefs.SetInt("speed", speedIdx); }
             if (Inp.Down(Key.F8))
             { Game.StartLives = Game.StartLives >= 5 ? 3 : Game.StartLives + 1; PlayerPrefs.SetInt("lives", Game.StartLives); }
 
@@ -448,8 +447,8 @@ public class Arcade : MonoBehaviour
             moveD.Add(n + " moved " + maxD.ToString("0") + " units");
             actD.Add(n + " fired " + cur.ShotsFired + " shots, " + cur.Hits + " hit, score " + cur.Score);
             hudD.Add(n + " score and lives drawn " + (hd ? "yes" : "no"));
-            // Each entry starts with a comma because it follows the hud entry, which Am writes
-            // without a trailing comma.
+            // Each entry starts with a comma because it follows the hud entry, which StepEntry
+            // writes without a trailing comma.
             per.Append(",\n    {\"step\": \"move: " + n + "\", \"passed\": " + (mv ? "true" : "false")
                        + ", \"detail\": \"moved " + maxD.ToString("0") + " units\"}");
             per.Append(",\n    {\"step\": \"act: " + n + "\", \"passed\": " + (ac ? "true" : "false")
@@ -457,9 +456,9 @@ public class Arcade : MonoBehaviour
         }
         var sb = new StringBuilder();
         sb.Append("{\"version\": 1, \"steps\": [\n");
-        sb.Append(Am("move", allMove, moveD)).Append(",\n");
-        sb.Append(Am("act", allAct, actD)).Append(",\n");
-        sb.Append(Am("hud", allHud, hudD));
+        sb.Append(StepEntry("move", allMove, moveD)).Append(",\n");
+        sb.Append(StepEntry("act", allAct, actD)).Append(",\n");
+        sb.Append(StepEntry("hud", allHud, hudD));
         sb.Append(per);
         sb.Append("\n]}\n");
         try
@@ -476,7 +475,7 @@ public class Arcade : MonoBehaviour
     /// <summary>
     /// Builds one step object; the per-game details are joined with "; ".
     /// </summary>
-    internal static string Am(string step, bool ok, List<string> d) =>
+    internal static string StepEntry(string step, bool ok, List<string> d) =>
         "    {\"step\": \"" + step + "\", \"passed\": " + (ok ? "true" : "false")
         + ", \"detail\": \"" + string.Join("; ", d) + "\"}";
 }
