@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.Controls;
 
 // New Input System: read every device this frame through its cached
 // current getters (no per-frame device scans).
@@ -13,11 +15,11 @@ public static class Inp {
     /// <summary>
     /// Inject replaces the whole set, so each call must list every key meant to be held that frame.
     /// </summary>
-    static readonly HashSet<UnityEngine.InputSystem.Key> inj = new HashSet<UnityEngine.InputSystem.Key>();
-    static readonly HashSet<UnityEngine.InputSystem.Key> prev = new HashSet<UnityEngine.InputSystem.Key>();
-    public static void Inject(params UnityEngine.InputSystem.Key[] keys) {
+    static readonly HashSet<Key> inj = new HashSet<Key>();
+    static readonly HashSet<Key> prev = new HashSet<Key>();
+    public static void Inject(params Key[] keys) {
         inj.Clear();
-        foreach (UnityEngine.InputSystem.Key k in keys) {
+        foreach (Key k in keys) {
             inj.Add(k);
         }
     }
@@ -33,45 +35,45 @@ public static class Inp {
     /// <summary>
     /// Null while Scripted, so pad buttons, stick and triggers all read idle.
     /// </summary>
-    static UnityEngine.InputSystem.Gamepad Pad
-        => Scripted ? null : UnityEngine.InputSystem.Gamepad.current;
+    static Gamepad Pad
+        => Scripted ? null : Gamepad.current;
 
     // Gamepad equivalents of keyboard keys, so the Held()/Down() call sites
     // are unchanged: Space/LeftCtrl = south, LeftShift = east, Z = left
     // shoulder, X = north, C = right shoulder, P/Enter = start,
     // Escape = select.
-    static UnityEngine.InputSystem.Controls.ButtonControl PadButton(UnityEngine.InputSystem.Gamepad p, UnityEngine.InputSystem.Key k) {
+    static ButtonControl PadButton(Gamepad p, Key k) {
         switch (k) {
-            case UnityEngine.InputSystem.Key.Space: case UnityEngine.InputSystem.Key.LeftCtrl: return p.buttonSouth;
-            case UnityEngine.InputSystem.Key.LeftShift: return p.buttonEast;
-            case UnityEngine.InputSystem.Key.Z:         return p.leftShoulder;
-            case UnityEngine.InputSystem.Key.X:         return p.buttonNorth;
-            case UnityEngine.InputSystem.Key.C:         return p.rightShoulder;
-            case UnityEngine.InputSystem.Key.P: case UnityEngine.InputSystem.Key.Enter: return p.startButton;
-            case UnityEngine.InputSystem.Key.Escape:    return p.selectButton;
+            case Key.Space: case Key.LeftCtrl: return p.buttonSouth;
+            case Key.LeftShift: return p.buttonEast;
+            case Key.Z:         return p.leftShoulder;
+            case Key.X:         return p.buttonNorth;
+            case Key.C:         return p.rightShoulder;
+            case Key.P: case Key.Enter: return p.startButton;
+            case Key.Escape:    return p.selectButton;
         }
         // Keys without a pad equivalent answer from the keyboard alone.
         return null;
     }
-    public static bool Held(UnityEngine.InputSystem.Key k) {
+    public static bool Held(Key k) {
         // Injected keys are checked before Scripted, so they still register in headless mode.
         if (inj.Contains(k)) return true;
         if (Scripted) return false;
-        UnityEngine.InputSystem.Keyboard kb = UnityEngine.InputSystem.Keyboard.current;
+        Keyboard kb = Keyboard.current;
         if (kb != null && kb[k].isPressed) return true;
-        UnityEngine.InputSystem.Gamepad pad = Pad;
-        UnityEngine.InputSystem.Controls.ButtonControl b = pad != null ? PadButton(pad, k) : null;
+        Gamepad pad = Pad;
+        ButtonControl b = pad != null ? PadButton(pad, k) : null;
         return b != null && b.isPressed;
     }
-    public static bool Down(UnityEngine.InputSystem.Key k) {
+    public static bool Down(Key k) {
         // An injected key is Down only on the first frame it appears after EndFrame. Kept
         // injected, it stays Held but never Down again.
         if (inj.Contains(k) && !prev.Contains(k)) return true;
         if (Scripted) return false;
-        UnityEngine.InputSystem.Keyboard kb = UnityEngine.InputSystem.Keyboard.current;
+        Keyboard kb = Keyboard.current;
         if (kb != null && kb[k].wasPressedThisFrame) return true;
-        UnityEngine.InputSystem.Gamepad pad = Pad;
-        UnityEngine.InputSystem.Controls.ButtonControl b = pad != null ? PadButton(pad, k) : null;
+        Gamepad pad = Pad;
+        ButtonControl b = pad != null ? PadButton(pad, k) : null;
         return b != null && b.wasPressedThisFrame;
     }
 
@@ -85,7 +87,7 @@ public static class Inp {
         prevStick = stick;
         prevTrigR = trigR;
         prevTrigL = trigL;
-        UnityEngine.InputSystem.Gamepad pad = Pad;
+        Gamepad pad = Pad;
         if (pad != null) {
             // Left stick (normalized, +y = up) plus D-pad, with a radial
             // dead zone. dpad is already on the same -1..1/+y-up convention,
@@ -102,7 +104,7 @@ public static class Inp {
             trigR = trigL = false;
         }
 
-        UnityEngine.InputSystem.Mouse m = UnityEngine.InputSystem.Mouse.current;
+        Mouse m = Mouse.current;
         // With no mouse, in scripted mode, or with a zero-width rect, MousePos keeps its last
         // value and the delta reads zero.
         if (Scripted || m == null || pixelRect.width < 1) {
@@ -129,20 +131,20 @@ public static class Inp {
     static bool mouseInit;
 
     // 0 = left, 1 = right, 2 = middle.
-    static UnityEngine.InputSystem.Controls.ButtonControl Btn(int b) {
-        UnityEngine.InputSystem.Mouse m = UnityEngine.InputSystem.Mouse.current;
+    static ButtonControl Btn(int b) {
+        Mouse m = Mouse.current;
         if (m == null) return null;
         // Any value other than 0 or 1 selects the middle button.
         return b == 1 ? m.rightButton : b == 0 ? m.leftButton : m.middleButton;
     }
     public static bool MouseHeld(int b) {
         if (Scripted) return false;
-        UnityEngine.InputSystem.Controls.ButtonControl c = Btn(b);
+        ButtonControl c = Btn(b);
         return c != null && c.isPressed;
     }
     public static bool MouseDown(int b) {
         if (Scripted) return false;
-        UnityEngine.InputSystem.Controls.ButtonControl c = Btn(b);
+        ButtonControl c = Btn(b);
         return c != null && c.wasPressedThisFrame;
     }
 
@@ -174,44 +176,44 @@ public static class Inp {
     static bool PU { get { return prevStick.y > StickDigital; } }
     static bool PD { get { return prevStick.y < -StickDigital; } }
 
-    private static bool SomeKeyDown() { UnityEngine.InputSystem.Keyboard k = UnityEngine.InputSystem.Keyboard.current; return k != null && k.anyKey.wasPressedThisFrame; }
+    private static bool SomeKeyDown() { Keyboard k = Keyboard.current; return k != null && k.anyKey.wasPressedThisFrame; }
     // Continuous: held in any source (arrows, WASD, numpad, or stick/D-pad).
-    public static bool Left {  get { return Held(UnityEngine.InputSystem.Key.LeftArrow) || Held(UnityEngine.InputSystem.Key.A) || Held(UnityEngine.InputSystem.Key.Numpad4) || SL; } }
-    public static bool DownHeld { get { return Held(UnityEngine.InputSystem.Key.DownArrow) || Held(UnityEngine.InputSystem.Key.S) || Held(UnityEngine.InputSystem.Key.Numpad2) || SD; } }
-    public static bool Right { get { return Held(UnityEngine.InputSystem.Key.RightArrow) || Held(UnityEngine.InputSystem.Key.D) || Held(UnityEngine.InputSystem.Key.Numpad6) || SR; } }
-    public static bool Up { get { return Held(UnityEngine.InputSystem.Key.UpArrow) || Held(UnityEngine.InputSystem.Key.W) || Held(UnityEngine.InputSystem.Key.Numpad8) || SU; } }
-    public static bool Fire {  get { return Held(UnityEngine.InputSystem.Key.Space) || Held(UnityEngine.InputSystem.Key.LeftCtrl) || Held(UnityEngine.InputSystem.Key.RightCtrl) || trigR; } }
-    public static bool Special { get { return Held(UnityEngine.InputSystem.Key.LeftShift) || Held(UnityEngine.InputSystem.Key.RightShift) || trigL; } }
+    public static bool Left {  get { return Held(Key.LeftArrow) || Held(Key.A) || Held(Key.Numpad4) || SL; } }
+    public static bool DownHeld { get { return Held(Key.DownArrow) || Held(Key.S) || Held(Key.Numpad2) || SD; } }
+    public static bool Right { get { return Held(Key.RightArrow) || Held(Key.D) || Held(Key.Numpad6) || SR; } }
+    public static bool Up { get { return Held(Key.UpArrow) || Held(Key.W) || Held(Key.Numpad8) || SU; } }
+    public static bool Fire {  get { return Held(Key.Space) || Held(Key.LeftCtrl) || Held(Key.RightCtrl) || trigR; } }
+    public static bool Special { get { return Held(Key.LeftShift) || Held(Key.RightShift) || trigL; } }
     // Edge: pressed or crossed the digital threshold this frame.
-    public static bool LeftDown {  get { return Down(UnityEngine.InputSystem.Key.LeftArrow) || Down(UnityEngine.InputSystem.Key.A) || Down(UnityEngine.InputSystem.Key.Numpad4) || SL && !PL; } }
-    public static bool DownDown { get { return Down(UnityEngine.InputSystem.Key.DownArrow) || Down(UnityEngine.InputSystem.Key.S) || Down(UnityEngine.InputSystem.Key.Numpad2) || SD && !PD; } }
-    public static bool RightDown { get { return Down(UnityEngine.InputSystem.Key.RightArrow) || Down(UnityEngine.InputSystem.Key.D) || Down(UnityEngine.InputSystem.Key.Numpad6) || SR && !PR; } }
-    public static bool UpDown { get { return Down(UnityEngine.InputSystem.Key.UpArrow) || Down(UnityEngine.InputSystem.Key.W) || Down(UnityEngine.InputSystem.Key.Numpad8) || SU && !PU; } }
+    public static bool LeftDown {  get { return Down(Key.LeftArrow) || Down(Key.A) || Down(Key.Numpad4) || SL && !PL; } }
+    public static bool DownDown { get { return Down(Key.DownArrow) || Down(Key.S) || Down(Key.Numpad2) || SD && !PD; } }
+    public static bool RightDown { get { return Down(Key.RightArrow) || Down(Key.D) || Down(Key.Numpad6) || SR && !PR; } }
+    public static bool UpDown { get { return Down(Key.UpArrow) || Down(Key.W) || Down(Key.Numpad8) || SU && !PU; } }
     // Edge: one-shot actions across all sources.
-    public static bool FireDown {  get { return Down(UnityEngine.InputSystem.Key.Space) || Down(UnityEngine.InputSystem.Key.LeftCtrl) || Down(UnityEngine.InputSystem.Key.RightCtrl) || trigR && !prevTrigR; } }
-    public static bool SpecialDown { get { return Down(UnityEngine.InputSystem.Key.LeftShift) || Down(UnityEngine.InputSystem.Key.RightShift) || trigL && !prevTrigL; } }
+    public static bool FireDown {  get { return Down(Key.Space) || Down(Key.LeftCtrl) || Down(Key.RightCtrl) || trigR && !prevTrigR; } }
+    public static bool SpecialDown { get { return Down(Key.LeftShift) || Down(Key.RightShift) || trigL && !prevTrigL; } }
     /// <summary>
     /// Through PadButton, Enter also answers to the pad's Start and Escape to Select. NumpadEnter
     /// has no pad mapping.
     /// </summary>
-    public static bool Confirm { get { return Down(UnityEngine.InputSystem.Key.Enter) || Down(UnityEngine.InputSystem.Key.NumpadEnter); } }
-    public static bool Back { get { return Down(UnityEngine.InputSystem.Key.Escape); } }
+    public static bool Confirm { get { return Down(Key.Enter) || Down(Key.NumpadEnter); } }
+    public static bool Back { get { return Down(Key.Escape); } }
     /// <summary>
     /// Needed separately because the south button maps to Space, not Enter.
     /// </summary>
-    public static bool PadConfirm { get { UnityEngine.InputSystem.Gamepad pad = Pad; return pad != null && pad.buttonSouth.wasPressedThisFrame; } }
+    public static bool PadConfirm { get { Gamepad pad = Pad; return pad != null && pad.buttonSouth.wasPressedThisFrame; } }
     /// <summary>
     /// Also true for a left mouse click. Always false in scripted mode, even for injected keys.
     /// </summary>
     public static bool AnyKeyDown { get { return !Scripted && (SomeKeyDown() || MouseDown(0) || AnyPadDown()); } }
 
     static bool AnyPadDown() {
-        UnityEngine.InputSystem.Gamepad pad = Pad;
+        Gamepad pad = Pad;
         if (pad == null) return false;
         // Scans every control on the current pad, so any button counts, not just the mapped ones.
-        foreach (UnityEngine.InputSystem.InputControl c in pad.allControls) {
-            UnityEngine.InputSystem.Controls.ButtonControl b = c as UnityEngine.InputSystem.Controls.ButtonControl;
-            if (b != null && b.wasPressedThisFrame && !(c is UnityEngine.InputSystem.Controls.StickControl)) return true;
+        foreach (InputControl c in pad.allControls) {
+            ButtonControl b = c as ButtonControl;
+            if (b != null && b.wasPressedThisFrame && !(c is StickControl)) return true;
         }
         return false;
     }
