@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 public static class Draw {
@@ -22,20 +23,20 @@ public static class Draw {
     // helpers (Line, Rect, Circle, Text, ...) and emitted in one batch per
     // pass in Flush(). Geometry simply accumulates here; Dim() marks the
     // region behind the pause/menu panel without needing a command list.
-    static readonly System.Collections.Generic.List<Vector2> qv = new System.Collections.Generic.List<Vector2>(80000); // line quads, 4 corners each
+    static readonly List<Vector2> qv = new List<Vector2>(80000); // line quads, 4 corners each
     /// <summary>
     /// One colour per quad, not per vertex. Quad i owns qv[4i..4i+3], so Emit relies on qv.Count ==
     /// 4 * qc.Count.
     /// </summary>
-    static readonly System.Collections.Generic.List<Color> qc = new System.Collections.Generic.List<Color>(20000);
-    static readonly System.Collections.Generic.List<Vector2> tv = new System.Collections.Generic.List<Vector2>(30000);  // solid triangles, 3 verts each
+    static readonly List<Color> qc = new List<Color>(20000);
+    static readonly List<Vector2> tv = new List<Vector2>(30000);  // solid triangles, 3 verts each
     /// <summary>
     /// Same pairing for triangles: triangle i owns tv[3i..3i+2].
     /// </summary>
-    static readonly System.Collections.Generic.List<Color> tc = new System.Collections.Generic.List<Color>(10000);
+    static readonly List<Color> tc = new List<Color>(10000);
     // Reusable transform scratch: Shape writes here instead of allocating a
     // fresh list per call.
-    static readonly System.Collections.Generic.List<Vector2> tmp = new System.Collections.Generic.List<Vector2>(64);
+    static readonly List<Vector2> tmp = new List<Vector2>(64);
 
     /// <summary>
     /// Call once per frame before any drawing. Nothing else empties the buffers, so without it
@@ -89,7 +90,7 @@ public static class Draw {
     }
     public static void Dot(Vector2 p, Color c, float size = 3f) { Line(p, p, c, size); }
 
-    public static void Poly(System.Collections.Generic.IList<Vector2> pts, bool closed, Color c, float w = 2f) {
+    public static void Poly(IList<Vector2> pts, bool closed, Color c, float w = 2f) {
         int n = pts.Count;
         for (int i = 0; i < n - 1; i++) Line(pts[i], pts[i + 1], c, w);
         // The closing edge needs three or more points; with two it would only redraw the same
@@ -97,7 +98,7 @@ public static class Draw {
         if (closed && n > 2) Line(pts[n - 1], pts[0], c, w);
     }
     // Transform local vertices by (pos, rot, scale) and draw.
-    public static void Shape(System.Collections.Generic.IList<Vector2> local, Vector2 pos,
+    public static void Shape(IList<Vector2> local, Vector2 pos,
                              float angDeg, float scale, bool closed, Color c, float w = 2f) {
         // tmp is shared by every Shape call, so Shape must not be re-entered while Poly is still
         // reading it.
@@ -114,7 +115,7 @@ public static class Draw {
 
     // Filled version of Shape, as a triangle fan from vertex 0 — for convex or
     // star-shaped outlines. Triangles carry no glow quad.
-    public static void FillShape(System.Collections.Generic.IList<Vector2> local, Vector2 pos,
+    public static void FillShape(IList<Vector2> local, Vector2 pos,
                                  float angDeg, float scale, Color c) {
         float r = angDeg * Mathf.Deg2Rad;
         float cs = Mathf.Cos(r);
@@ -327,6 +328,6 @@ public abstract class Game {
         HudDrawn = true;
     }
 
-    public abstract UnityEngine.Vector2 Probe { get; }
+    public abstract Vector2 Probe { get; }
     public abstract void TestInput(int frame);
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.InputSystem;
 
 // A small dart fighter drifting through a field of jagged rocks that
 // split into two smaller, faster pieces whenever you hit them.
@@ -535,11 +536,11 @@ public class MeteorDrift : Game
 
    public override void TestInput(int f)
    {
-      var k = new List<UnityEngine.InputSystem.Key>();
-      if (f < 70) k.Add(UnityEngine.InputSystem.Key.UpArrow);
-      if (f >= 20 && f < 60) k.Add(UnityEngine.InputSystem.Key.LeftArrow);
+      var k = new List<Key>();
+      if (f < 70) k.Add(Key.UpArrow);
+      if (f >= 20 && f < 60) k.Add(Key.LeftArrow);
       // Space is held for frames 0–4, 10–14 and so on, giving a fresh press every ten frames.
-      if ((f / 5) % 2 == 0) k.Add(UnityEngine.InputSystem.Key.Space);
+      if ((f / 5) % 2 == 0) k.Add(Key.Space);
       Inp.Inject(k.ToArray());
    }
 }

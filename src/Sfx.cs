@@ -1,10 +1,11 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 // Procedural sound effects. Every sound is synthesised once at startup into
 // an AudioClip (callback clips are not supported on WebGL), cached by name,
 // and played from a small round-robin pool of AudioSources.
 public static class Sfx {
-    private static System.Collections.Generic.Dictionary<string, AudioClip> clips = new System.Collections.Generic.Dictionary<string, AudioClip>();
+    private static Dictionary<string, AudioClip> clips = new Dictionary<string, AudioClip>();
     /// <summary>
     /// Fixed seed, so the noise in every clip comes out identical each run.
     /// </summary>

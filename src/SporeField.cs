@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.InputSystem;
 
 // Stop the glow-worm before it reaches the garden
 public class SporeField : Game {
@@ -417,10 +418,10 @@ public class SporeField : Game {
 	/// Always fires; moves left for 50 frames, right for the next 50, then up.
 	/// </summary>
 	public override void TestInput(int f) {
-		var k = new List<UnityEngine.InputSystem.Key> { UnityEngine.InputSystem.Key.Space };
-		if (f < 50) k.Add(UnityEngine.InputSystem.Key.LeftArrow);
-		else if (f < 100) k.Add(UnityEngine.InputSystem.Key.RightArrow);
-		else k.Add(UnityEngine.InputSystem.Key.UpArrow);
+		var k = new List<Key> { Key.Space };
+		if (f < 50) k.Add(Key.LeftArrow);
+		else if (f < 100) k.Add(Key.RightArrow);
+		else k.Add(Key.UpArrow);
 		Inp.Inject(k.ToArray());
 	}
 }
