@@ -185,7 +185,7 @@ public class Arcade : MonoBehaviour
             if (Inp.RightDown || Inp.DownDown || Inp.Down(Key.Tab))
             { sel = (sel + 1) % games.Length; Sfx.Play("click", 0.4f); }
             for (int i = 0; i < games.Length; i++)
-                if (Inp.Down((Key)((int)Key.Digit1 + i)) || Inp.Down((Key)((int)Key.Numpad1 + i)))
+                if (Inp.Down(Key.Digit1 + i) || Inp.Down(Key.Numpad1 + i))
                 { sel = i; StartGame(i, true); return; }
             for (int i = 0; i < games.Length; i++)
             {
