@@ -403,8 +403,8 @@ public class SporeField : Game {
 		Draw.Shape(CrystalShape, c + new Vector2(24, -2) * k, 0, k * 0.8f, true, cc, 1.8f);
 		// worm crawling across
 		for (int i = 0; i < 5; i++) {
-			float y = Mathf.Repeat(t * 30f + i * 15f, 90f) - 45f;
-			Draw.Circle(c + new Vector2(y, 32 + Mathf.Sin(t * 4 + i) * 2) * k, 6 * k,
+			float x = Mathf.Repeat(t * 30f + i * 15f, 90f) - 45f;
+			Draw.Circle(c + new Vector2(x, 32 + Mathf.Sin(t * 4 + i) * 2) * k, 6 * k,
 				i == 4 ? Color.white : U.Hsv(0.33f, 0.8f, 1f), 1.8f, 8);
 		}
 		Draw.Shape(PodShape, c + new Vector2(-6, -30) * k, 0, k, true, new Color(1, 0.95f, 0.5f), 2f);
